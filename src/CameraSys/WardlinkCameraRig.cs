@@ -108,28 +108,35 @@ namespace StonewardsWardlink.CameraSys
             _cutHold = CutHoldSeconds;
         }
 
-        private int IndexOf(ChannelKind kind, ulong steamId) =>
-            Channels.FindIndex(c => c.Kind == kind && c.TargetSteamId == steamId);
+        private int IndexOf(ChannelKind kind, ulong steamId)
+        {
+            for (int i = 0; i < Channels.Count; i++)
+                if (Channels[i].Kind == kind && Channels[i].TargetSteamId == steamId)
+                    return i;
+            return -1;
+        }
 
+        /// <summary>Runs every frame, so the squad channels are reused rather than made anew.</summary>
         private void RefreshChannels()
         {
             var active = Channels[ActiveChannelIndex];
-            Channels.RemoveRange(FixedChannels, Channels.Count - FixedChannels);
+            ChannelKind activeKind = active.Kind;
+            ulong activeTarget = active.TargetSteamId;
             var local = GameManager.Instance != null ? GameManager.Instance.LocalPlayer : null;
+            int count = FixedChannels;
             foreach (var m in _telemetry.Squad)
             {
                 if (local != null && m.SteamId == local.playerID) continue;
-                Channels.Add(new WardlinkChannel
-                {
-                    Code = $"CH-{Channels.Count + 1:00}",
-                    Title = m.Name,
-                    Kind = ChannelKind.SquadFollow,
-                    TargetSteamId = m.SteamId,
-                    TargetDead = m.IsDead
-                });
+                if (count == Channels.Count)
+                    Channels.Add(new WardlinkChannel { Code = $"CH-{count + 1:00}", Kind = ChannelKind.SquadFollow });
+                var channel = Channels[count++];
+                channel.Title = m.Name;
+                channel.TargetSteamId = m.SteamId;
+                channel.TargetDead = m.IsDead;
             }
 
-            int kept = IndexOf(active.Kind, active.TargetSteamId);
+            Channels.RemoveRange(count, Channels.Count - count);
+            int kept = IndexOf(activeKind, activeTarget);
             ActiveChannelIndex = kept >= 0 ? kept : Mathf.Min(ActiveChannelIndex, Channels.Count - 1);
         }
 

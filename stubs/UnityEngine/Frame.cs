@@ -9,7 +9,7 @@ namespace UnityEngine
 {
     public enum KeyCode
     {
-        None = 0, Tab = 9, Return = 13, Escape = 27, Space = 32,
+        None = 0,
         A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
         Mouse0 = 323, Mouse1, Mouse2,
     }
@@ -110,15 +110,15 @@ namespace UnityEngine
             Time.unscaledDeltaTime = deltaTime;
             Time.unscaledTime += deltaTime;
             var behaviours = Object.FindObjectsByType<MonoBehaviour>(FindObjectsSortMode.None);
-            foreach (var b in behaviours.Where(b => b && !b.started && b.gameObject.activeInHierarchy))
+            foreach (var b in behaviours.Where(b => b && !b.started))
             {
                 b.started = true;
                 b.SendMessage("Start");
             }
-            foreach (var b in behaviours.Where(b => b && b.gameObject.activeInHierarchy)) b.SendMessage("Update");
+            foreach (var b in behaviours.Where(b => b)) b.SendMessage("Update");
             GUI.Labels.Clear();
             GUI.Textures.Clear();
-            foreach (var b in behaviours.Where(b => b && b.gameObject.activeInHierarchy)) b.SendMessage("OnGUI");
+            foreach (var b in behaviours.Where(b => b)) b.SendMessage("OnGUI");
             Input.Clear();
         }
 

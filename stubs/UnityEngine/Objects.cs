@@ -68,9 +68,8 @@ namespace UnityEngine
 
         public Transform transform { get; }
         public string tag { get; set; } = "Untagged";
-        public bool activeSelf { get; private set; } = true;
-        public bool activeInHierarchy => activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
-        public void SetActive(bool value) => activeSelf = value;
+        /// <summary>Nothing the stand-in runs deactivates an object.</summary>
+        public bool activeInHierarchy => true;
 
         public Component AddComponent(Type componentType)
         {
@@ -149,8 +148,6 @@ namespace UnityEngine
             get => parent == null ? localRotation : parent.rotation * localRotation;
             set => localRotation = parent == null ? value : Quaternion.Inverse(parent.rotation) * value;
         }
-
-        public Vector3 forward => rotation * Vector3.forward;
 
         public void SetParent(Transform p, bool worldPositionStays)
         {
