@@ -1,7 +1,7 @@
 /*
  * The scry camera and its channels. The camera renders into a 16:9 render texture that the HUD and
  * the slate's screen show. The channel list holds OVERVIEW, GATE and KING, then one squad-follow
- * channel per squad mate, and is rebuilt from the telemetry's squad on each Tick; the active channel
+ * channel per squad mate, and is refreshed from the telemetry's squad on each Tick; the active channel
  * keeps its target when the list changes. Each Tick places the camera for the active channel,
  * looking at its subject. The auto-director cuts to the busiest mate by RecentFluxScore, and to GATE
  * on a breach; every cut is held for a few seconds so the feed does not flicker.

@@ -84,9 +84,7 @@ namespace UnityEngine
         public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
 
         public T[] GetComponentsInChildren<T>() =>
-            GetComponents<T>().Concat(transform.children.SelectMany(t => t.gameObject.GetComponentsInChildren<T>())).ToArray();
-
-        IEnumerable<T> GetComponents<T>() => components.OfType<T>();
+            components.OfType<T>().Concat(transform.children.SelectMany(t => t.gameObject.GetComponentsInChildren<T>())).ToArray();
 
         public static GameObject CreatePrimitive(PrimitiveType type)
         {
