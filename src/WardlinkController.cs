@@ -96,6 +96,8 @@ namespace StonewardsWardlink
             _open01 = Mathf.Clamp01(_open01 + (raised ? dt : -dt) / OpenSeconds);
 
             var cam = Camera.main;
+            // The rig goes with its camera, as on a scene change, but its materials do not.
+            if (_slate != null && !_slate.Root) DestroySlate();
             if (raised && _slate == null && cam != null)
                 _slate = WardlinkSlateModel.BuildHandheldRig(cam.transform, _rig!.FeedTexture);
             if (_slate == null) return;
@@ -173,8 +175,8 @@ namespace StonewardsWardlink
         private void DestroySlate()
         {
             if (_slate == null) return;
-            foreach (var r in _slate.Root.GetComponentsInChildren<MeshRenderer>())
-                Destroy(r.sharedMaterial);
+            foreach (var m in _slate.Materials)
+                Destroy(m);
             Destroy(_slate.Root);
             _slate = null;
         }

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using HarmonyLib;
 using StonewardsWardlink.Audio;
+using StonewardsWardlink.Examples;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -88,6 +89,14 @@ public sealed class JobTests : WardlinkRun
         Assert.Equal(new Vector2(2f, 0f), look.CameraLook);
         Frame(KeyCode.Mouse0);
         Assert.Equal(1, World.Interaction.PrimaryActions);
+
+        Raise();
+        EngineLoop.LoadScene();
+        DemoWorld.Build();
+        Frame();
+        slate = Object.FindObjectsByType<GameObject>(FindObjectsSortMode.None).Single(g => g.name == "Wardlink_SubSlateRig");
+        Assert.True(slate.transform.parent == Camera.main!.transform);
+        Assert.Equal(8, Object.FindObjectsByType<Material>(FindObjectsSortMode.None).Length);
     }
 
     [Fact]

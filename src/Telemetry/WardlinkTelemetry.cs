@@ -92,6 +92,10 @@ namespace StonewardsWardlink.Telemetry
             Array.Clear(HealWaveform, 0, WaveformSamples);
             Array.Clear(DrainWaveform, 0, WaveformSamples);
             WaveformHead = 0;
+            _sampleTimer = 0f;
+            _accumHealWindow = 0f;
+            _accumDrainWindow = 0f;
+            _enemyCountTimer = 0f;
             HealFluxPerSec = 0f;
             DrainFluxPerSec = 0f;
             TotalSessionHeals = 0f;

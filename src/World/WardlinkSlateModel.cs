@@ -2,8 +2,8 @@
  * Builds a handheld slate out of scaled cube children parented to a camera, with a quad on its
  * front that shows a feed texture. Every build creates its own materials, flagged HideAndDontSave.
  * The cube mesh and the lit and unlit shaders are looked up once and cached in statics. The
- * returned model hands the caller the rig root, the screen and LED renderers and the antenna
- * crystal's transform.
+ * returned model hands the caller the rig root, the screen and LED renderers, the antenna
+ * crystal's transform and the build's materials, which the caller destroys along with the rig.
  */
 using UnityEngine;
 using UnityEngine.Rendering;
@@ -17,6 +17,7 @@ namespace StonewardsWardlink.World
         public UnityEngine.MeshRenderer ScreenRenderer;
         public UnityEngine.MeshRenderer StatusLedRenderer;
         public UnityEngine.Transform AntennaTip;
+        public UnityEngine.Material[] Materials;
 
         /// <summary>
         /// Shared by every Box call and every build; filled lazily by GetCube.
@@ -185,7 +186,8 @@ namespace StonewardsWardlink.World
                 Root = rig,
                 ScreenRenderer = smr,
                 StatusLedRenderer = led.GetComponent<MeshRenderer>(),
-                AntennaTip = tip.transform
+                AntennaTip = tip.transform,
+                Materials = new[] { chassisMat, bezelMat, brassMat, cyanMat, greenLed, leatherMat, trimMat, smr.sharedMaterial }
             };
         }
     }
