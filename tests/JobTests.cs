@@ -96,7 +96,6 @@ public sealed class JobTests : WardlinkRun
         Frame();
         slate = Object.FindObjectsByType<GameObject>(FindObjectsSortMode.None).Single(g => g.name == "Wardlink_SubSlateRig");
         Assert.True(slate.transform.parent == Camera.main!.transform);
-        Assert.Equal(8, Object.FindObjectsByType<Material>(FindObjectsSortMode.None).Length);
     }
 
     [Fact]

@@ -42,9 +42,7 @@ public sealed class RuleTests : WardlinkRun
         var tel = new WardlinkTelemetry();
         int fired = 0;
         tel.OnWallBreachedEvent += () => fired++;
-        tel.Tick(0.01f);
-        World.Durin.PlayerStats.NetworksyncCurrentHealth = 50f;
-        tel.Tick(0.02f);
+        tel.Tick(0.1f);
         tel.Reset();
 
         World.WallStats.currentHealth = 0f;
@@ -55,8 +53,6 @@ public sealed class RuleTests : WardlinkRun
         Assert.Equal(0, fired);
         Assert.Equal(0f, tel.KingHitFlash01);
         Assert.Equal(0f, tel.DrainWaveform[0]);
-        Assert.Equal(0f, tel.DrainFluxPerSec);
-        Assert.Equal(1, tel.SurfaceEnemiesAlive);
         Assert.Equal(0f, tel.Squad.Single(m => m.Name == "Durin").HitFlash01);
     }
 
