@@ -370,7 +370,7 @@ public static class WardlinkHud
         // The zoom readout treats a 52° field of view as 1.0x. For example, 26° reads 2.0x, and
         // anything at or below 20° caps at 2.6x.
         Label(new Rect(slateX + (slateW * 0.48f), slateY + 4f, (slateW * 0.52f) - 12f, 24f),
-            $"{statStr}   |   DEPTH -{Mathf.RoundToInt(depthMeters)}m   |   {(52f / Mathf.Max(20f, rig.CurrentFov)):0.0}x",
+            $"{statStr}   |   DEPTH -{Mathf.RoundToInt(depthMeters)}m   |   {(WardlinkCameraRig.WideFov / Mathf.Max(WardlinkCameraRig.NarrowFov, rig.CurrentFov)):0.0}x",
             _monoSmallRight, ColCyanDim);
 
         var feedY = slateY + headerH + 6f;
@@ -517,7 +517,7 @@ public static class WardlinkHud
         // example, a peak of 20 draws at half amplitude, and a peak of 100 becomes the new full
         // scale.
         var maxV = 40f;
-        const int n = 64;
+        const int n = WardlinkTelemetry.WaveformSamples;
         for (var i = 0; i < n; i++)
         {
             if (tel.HealWaveform[i] > maxV) maxV = tel.HealWaveform[i];
