@@ -87,11 +87,9 @@ namespace StonewardsWardlink.Net
                     : 0;
                 if (lobbyId == 0 || ev.m_ulSteamIDLobby != lobbyId) return;
 
-                var sender = new Steamworks.CSteamID();
-                Steamworks.EChatEntryType entryType = default;
                 int n = Steamworks.SteamMatchmaking.GetLobbyChatEntry(
-                    new Steamworks.CSteamID(lobbyId), (int)ev.m_iChatID, out sender, _buf, _buf.Length,
-                    out entryType);
+                    new Steamworks.CSteamID(lobbyId), (int)ev.m_iChatID, out var sender, _buf, _buf.Length,
+                    out var entryType);
                 if (n <= 0 || entryType != Steamworks.EChatEntryType.k_EChatEntryTypeChatMsg) return;
 
                 string raw = Encoding.UTF8.GetString(_buf, 0, n);

@@ -606,7 +606,7 @@ public static class WardlinkHud
         if (scryCam == null) return;
 
         // The local player is matched by playerID so that their own squad marker is skipped.
-        var localSteamId = GameManager.Instance?.LocalPlayer != null ? (ulong)GameManager.Instance.LocalPlayer.playerID : 0uL;
+        var localSteamId = GameManager.Instance?.LocalPlayer != null ? GameManager.Instance.LocalPlayer.playerID : 0uL;
 
         // 1. Squad Pips
         for (var idx = 0; idx < tel.Squad.Count; idx++)
