@@ -13,11 +13,11 @@ namespace StonewardsWardlink.World
     /// <summary>Handheld sub-slate — compact rig parented to a camera, showing a feed texture on its screen.</summary>
     public sealed class WardlinkSlateModel
     {
-        public UnityEngine.GameObject Root;
-        public UnityEngine.MeshRenderer ScreenRenderer;
-        public UnityEngine.MeshRenderer StatusLedRenderer;
-        public UnityEngine.Transform AntennaTip;
-        public UnityEngine.Material[] Materials;
+        public GameObject Root;
+        public MeshRenderer ScreenRenderer;
+        public MeshRenderer StatusLedRenderer;
+        public Transform AntennaTip;
+        public Material[] Materials;
 
         /// <summary>
         /// Shared by every Box call and every build; filled lazily by GetCube.
@@ -42,7 +42,7 @@ namespace StonewardsWardlink.World
             // at once; the mesh reference outlives the GameObject.
             var prim = GameObject.CreatePrimitive(PrimitiveType.Cube);
             _cubeMesh = prim.GetComponent<MeshFilter>().sharedMesh;
-            UnityEngine.Object.DestroyImmediate(prim);
+            Object.DestroyImmediate(prim);
             return _cubeMesh;
         }
 
@@ -166,7 +166,7 @@ namespace StonewardsWardlink.World
             // or raycasts.
             var screen = GameObject.CreatePrimitive(PrimitiveType.Quad);
             screen.name = "Wardlink_LiveFeedQuad";
-            UnityEngine.Object.DestroyImmediate(screen.GetComponent<Collider>());
+            Object.DestroyImmediate(screen.GetComponent<Collider>());
             screen.transform.SetParent(rig.transform, false);
             // z = -0.016 puts the quad just in front of the chassis back, on the camera side. A
             // quad's visible face points along -Z, toward the camera.
