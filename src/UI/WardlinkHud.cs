@@ -215,9 +215,9 @@ public static class WardlinkHud
         {
             // Bar heights are 4, 7, 10 and 13 px. Each bar grows upward from a shared baseline at
             // by + 18.
-            var bh2 = 4f + (bar * 3f);
+            var barH = 4f + (bar * 3f);
             var barCol = bar < depthBars ? borderCol : new Color(1f, 1f, 1f, 0.14f);
-            RectFill(bx + 10f + (bar * 5f), by + 18f - bh2, 3.5f, bh2, barCol);
+            RectFill(bx + 10f + (bar * 5f), by + 18f - barH, 3.5f, barH, barCol);
         }
 
         var statusText = tel.WallBreached ? $"WARDLINK // BREACH [{toggleKeyName}]" : $"WARDLINK · -{Mathf.RoundToInt(depthMeters)}m [{toggleKeyName}]";
